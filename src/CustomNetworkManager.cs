@@ -50,6 +50,7 @@ public class CustomNetworkManager : NetworkManager
             DebugConsole.Instance.HandleLog($"PlayerIDNumber: {GamePlayerInstance.PlayerIDNumber}", "#FFFFFF");
 
             NetworkServer.AddPlayerForConnection(conn, GamePlayerInstance.gameObject);
+            GamePlayers.Add(GamePlayerInstance);
         }
         
     }
