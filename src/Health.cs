@@ -15,13 +15,15 @@ public class Health : NetworkBehaviour
 
     private void Start()
     {
-        currentHealth = maxHealth;
+        if (isServer)
+            currentHealth = maxHealth;
         healthText.text = currentHealth.ToString();
     }
     public void TakeDamage(float amount)
     {
         // Только сервер может изменять здоровье
         if (!isServer) return;
+        if (currentHealth <= 0f) return;
         currentHealth -= amount;
         healthText.text = currentHealth.ToString();
         if (currentHealth <= 0f)

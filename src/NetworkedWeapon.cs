@@ -4,7 +4,7 @@ using Mirror;
 public class NetworkedWeapon : NetworkBehaviour
 {
     [SyncVar] private Quaternion syncWeaponRotation;
-    [SyncVar] private bool syncIsActive;
+    [SyncVar(hook = nameof(OnIsActiveChanged))] private bool syncIsActive;
 
     [SerializeField] private Transform weaponTransform;
     [SerializeField] private GameObject weaponModel; // Визуальная модель оружия
@@ -47,5 +47,12 @@ public class NetworkedWeapon : NetworkBehaviour
         {
             weaponModel.SetActive(active);
         }
+    }
+
+    // Хук доходит и до клиентов, подключившихся позже
+    void OnIsActiveChanged(bool oldValue, bool newValue)
+    {
+        if (!isLocalPlayer)
+            weaponModel.SetActive(newValue);
     }
 }
